@@ -40,7 +40,7 @@ namespace renroZa.Net
 		#region private member
 
 		private renroZaNet.tagAES aes;
-		private talvavanGlobalSigneture gsig;
+		private ccaGlobalSigneture gsig;
 
 		private byte[] key = new byte[16];
 		private byte[] iv = new byte[16];
@@ -115,7 +115,7 @@ namespace renroZa.Net
 			aes = new renroZaNet.tagAES();
 			aes.evtProgress += new renroZaNet.tagAES.delProgress(aes_evtProgress);
 
-			gsig = new talvavanGlobalSigneture();
+			gsig = new ccaGlobalSigneture();
 		}
 
 		~renroZaNet()
@@ -173,7 +173,7 @@ namespace renroZa.Net
 			if( inFiles.Length != inFilesFull.Length )	return ret;
 
 			string gSignNetString = "";
-			if( gsig.getGlobalSigneture(ref gSignNetString) != talvavanGlobalSigneture.eReturnValue.er_OK ) {
+			if( gsig.getGlobalSigneture(ref gSignNetString) != ccaGlobalSigneture.eReturnValue.er_OK ) {
 				return eReturnValue.er_PasswordFailGlobalSigneture;
 			}
 
@@ -276,7 +276,7 @@ namespace renroZa.Net
 			if( outPath.Length == 0 )			return ret;
 
 			string gSignNetString = "";
-			if( gsig.getGlobalSigneture(ref gSignNetString) != talvavanGlobalSigneture.eReturnValue.er_OK ) {
+			if( gsig.getGlobalSigneture(ref gSignNetString) != ccaGlobalSigneture.eReturnValue.er_OK ) {
 				return eReturnValue.er_PasswordFailGlobalSigneture;
 			}
 

@@ -130,7 +130,9 @@ namespace ViewerAllUser
                 return false;
             }
 
-            GSPath = Path.GetFileName(exeFile);
+            // exeFile is a Windows path: take the name after its last '\', which Path.GetFileName
+            // does not treat as a separator under Mono on Linux.
+            GSPath = exeFile.Substring(exeFile.LastIndexOf('\\') + 1);
 
             long iCnt = 0;
             // Substring(1) drops the C. Seventeen digits fit in a long, which holds up to 19.
