@@ -10,10 +10,12 @@ namespace ViewerAllUser.Tests
 {
     public class RenroZaNetTests : Work
     {
-        private R Pack(string pwd)
+        private R Pack(string pwd, renroZaNet.delProgress progress = null)
         {
             using (renroZaNet rz = new renroZaNet())
             {
+                rz.evtProgress += progress;
+                // フォルダの項目は名前が \ で終わり、中身は読みません
                 return rz.doEncryptFromFiles(new[] { "a.txt", "b.bin", "sub\\" }, Files.Concat(new[] { In + "/sub\\" }).ToArray(), In, pwd);
             }
         }
@@ -30,11 +32,7 @@ namespace ViewerAllUser.Tests
         public void PackThenUnpackGivesTheSameBytes()
         {
             int progress = 0;
-            using (renroZaNet rz = new renroZaNet())
-            {
-                rz.evtProgress += (total, current, name) => progress++;
-                Assert.Equal(R.er_OK, rz.doEncryptFromFiles(new[] { "a.txt", "b.bin", "sub\\" }, Files.Concat(new[] { In + "/sub\\" }).ToArray(), In, "abcd1234"));
-            }
+            Assert.Equal(R.er_OK, Pack("abcd1234", (total, current, name) => progress++));
             Assert.True(progress > 0);
             string pack = Assert.Single(Work.Find(Parent, "_a.txt.packed"));
             Assert.StartsWith("in\\", Path.GetFileName(pack));

@@ -14,8 +14,9 @@ using Xunit;
 namespace ViewerAllUser.Tests
 {
     /// <summary>
-    /// テスト用の作業フォルダ root/a/in に a.txt と b.bin を作ります。
-    /// renroZaNet は "フォルダ\名前" で書き込むので、Linux では親フォルダに "in\…" のファイルができます。
+    /// テスト用の作業フォルダ Root/a/in に a.txt と b.bin を作り、グローバルシグネチャーを登録します。
+    /// renroZaNet は "フォルダ\名前" で書き込むので、Linux ではパックが Root/a に "in\日時_a.txt.packed" として、
+    /// 復号したファイルが Root に "a\日時\日時_a.txt" としてできます。
     /// </summary>
     public class Work : IDisposable
     {

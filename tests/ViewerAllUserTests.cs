@@ -49,7 +49,7 @@ namespace ViewerAllUser.Tests
             {
                 bool ret = false;
                 msgs = Ui.Answer(() => ret = (bool)chkGlobalSigneture.Invoke(null, null));
-                // 通ったときに起動したロックのスレッドが、次のテストより前に終わるのを待ちます
+                // 通ったときに起動したロックのスレッドが、ロックを取るか(mCFileLock が true)終わるのを待ちます
                 Thread.Sleep(ret ? 300 : 0);
                 return ret;
             }
@@ -115,7 +115,6 @@ namespace ViewerAllUser.Tests
                 {
                     Assert.Equal(ccaGlobalSigneture.eReturnValue.er_OK, gs.getGlobalSigneture(ref sig));
                 }
-                Thread.Sleep(500);
                 Assert.True(IsLocked(cFile));
             }
             finally
@@ -175,7 +174,7 @@ namespace ViewerAllUser.Tests
         public void RegistryClassesReadWhatIsWritten()
         {
             Work.ClearRegistry();
-            Assert.Throws<NullReferenceException>(() => SelectReg.getPork()).Message.Equals("レジストリが用意されていません。");
+            Assert.Equal("レジストリが用意されていません。", Assert.Throws<NullReferenceException>(() => SelectReg.getPork()).Message);
 
             byte[] state = null;
             using (cregIO io = new cregIO())
@@ -311,8 +310,8 @@ namespace ViewerAllUser.Tests
                 }
                 Program.mIsHidden = false;
                 Program.mIsShutdown = true;
-                FileEncDecForm shut = new FileEncDecForm();
-                Thread th = new Thread(() => Application.Run(shut));
+                FileEncDecForm shut = null;
+                Thread th = new Thread(() => Application.Run(shut = new FileEncDecForm()));
                 th.Start();
                 Assert.True(th.Join(20000));
                 Assert.True(shut.IsDisposed);

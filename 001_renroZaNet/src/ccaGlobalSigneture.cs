@@ -39,37 +39,47 @@ namespace renroZa.Net
 
 		#region private function
 
+		// ファイル名と中身の MD5 を返します。作れなければ null を返します
 		private static byte[] createSigneture(string file, byte[] data)
 		{
-			using( MD5 md5 = MD5.Create() ) {
-				byte[] name = Encoding.Default.GetBytes(Path.GetFileName(file));
-				md5.TransformBlock(name, 0, name.Length, null, 0);
-				md5.TransformFinalBlock(data, 0, data.Length);
-				return md5.Hash;
+			try {
+				using( MD5 md5 = MD5.Create() ) {
+					byte[] name = Encoding.Default.GetBytes(Path.GetFileName(file));
+					md5.TransformBlock(name, 0, name.Length, null, 0);
+					md5.TransformFinalBlock(data, 0, data.Length);
+					return md5.Hash;
+				}
+			}
+			catch( Exception ) {
+				return null;
 			}
 		}
 
-		// 登録済みのシグネチャーを返します。値が無いか、初期値(0 が 16 バイト)なら null を返します
-		private static byte[] readSigneture()
+		// 登録済みのシグネチャーを読みます。
+		// 値が無いか、初期値(0 が 16 バイト)なら eResErrorVerifyNothing、読めないか 16 バイトでなければ eResErrorVerifyIllegal を返します
+		private static eReturnValue readSigneture(out byte[] sig)
 		{
-			object val = null;
-			using( RegistryKey rk = Registry.LocalMachine.OpenSubKey(cRegPath, false) ) {
-				if( rk != null ) {
-					val = rk.GetValue(cRegKey_State);
+			sig = null;
+			try {
+				using( RegistryKey rk = Registry.LocalMachine.OpenSubKey(cRegPath, false) ) {
+					object val = (rk == null ? null : rk.GetValue(cRegKey_State));
+					if( val == null ) {
+						return eReturnValue.eResErrorVerifyNothing;
+					}
+					sig = (byte[])val;
 				}
 			}
-			if( val == null ) {
-				return null;
+			catch( Exception ) {
+				return eReturnValue.eResErrorVerifyIllegal;
 			}
 
-			byte[] sig = val as byte[];
-			if( sig == null ) {
-				return new byte[0];
+			if( sig.Length != cSignetureLen ) {
+				return eReturnValue.eResErrorVerifyIllegal;
 			}
-			if( sig.Length == cSignetureLen && Array.TrueForAll(sig, b => b == 0) ) {
-				return null;
+			if( Array.TrueForAll(sig, b => b == 0) ) {
+				return eReturnValue.eResErrorVerifyNothing;
 			}
-			return sig;
+			return eReturnValue.er_OK;
 		}
 
 		#endregion
@@ -81,11 +91,8 @@ namespace renroZa.Net
 				return eReturnValue.eResErrorRegisterNothing;
 			}
 
-			byte[] sig;
-			try {
-				sig = createSigneture(file, data);
-			}
-			catch( Exception ) {
+			byte[] sig = createSigneture(file, data);
+			if( sig == null ) {
 				return eReturnValue.eResErrorSignetureCreate;
 			}
 
@@ -105,30 +112,22 @@ namespace renroZa.Net
 		public eReturnValue procGlobalSigneture(ref string file, ref byte[] data)
 		{
 			byte[] stored;
-			try {
-				stored = readSigneture();
-			}
-			catch( Exception ) {
-				return eReturnValue.eResErrorVerifyIllegal;
-			}
+			eReturnValue ret = readSigneture(out stored);
 
 			// 未登録なら、初回の起動として登録します
-			if( stored == null ) {
+			if( ret == eReturnValue.eResErrorVerifyNothing ) {
 				return procForceRegister(ref file, ref data);
 			}
 
 			if( data == null || data.Length == 0 ) {
 				return eReturnValue.eResErrorVerifyNothing;
 			}
-			if( stored.Length != cSignetureLen ) {
-				return eReturnValue.eResErrorVerifyIllegal;
+			if( ret != eReturnValue.er_OK ) {
+				return ret;
 			}
 
-			byte[] sig;
-			try {
-				sig = createSigneture(file, data);
-			}
-			catch( Exception ) {
+			byte[] sig = createSigneture(file, data);
+			if( sig == null ) {
 				return eReturnValue.eResErrorSignetureCreate;
 			}
 
@@ -144,18 +143,9 @@ namespace renroZa.Net
 		public eReturnValue getGlobalSigneture(ref string sig)
 		{
 			byte[] stored;
-			try {
-				stored = readSigneture();
-			}
-			catch( Exception ) {
-				return eReturnValue.eResErrorVerifyIllegal;
-			}
-
-			if( stored == null ) {
-				return eReturnValue.eResErrorVerifyNothing;
-			}
-			if( stored.Length != cSignetureLen ) {
-				return eReturnValue.eResErrorVerifyIllegal;
+			eReturnValue ret = readSigneture(out stored);
+			if( ret != eReturnValue.er_OK ) {
+				return ret;
 			}
 
 			StringBuilder sb = new StringBuilder();

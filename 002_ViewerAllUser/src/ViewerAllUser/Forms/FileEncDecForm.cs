@@ -130,9 +130,8 @@ namespace ViewerAllUser.Forms
                 fileNames[i] = Path.GetFileName(files[i]);
             }
 
-            using (renroZaNet rz = new renroZaNet())
+            using (renroZaNet rz = newRenroZaNet())
             {
-                rz.evtProgress += new renroZaNet.delProgress(rz_evtProgress);
                 return rz.doEncryptFromFiles(fileNames, files, Path.GetDirectoryName(files[0]), passWord);
             }
         }
@@ -160,9 +159,8 @@ namespace ViewerAllUser.Forms
         /// </summary>
         public renroZaNet.eReturnValue doDecrypt(string[] files, string passWord)
         {
-            using (renroZaNet rz = new renroZaNet())
+            using (renroZaNet rz = newRenroZaNet())
             {
-                rz.evtProgress += new renroZaNet.delProgress(rz_evtProgress);
                 return rz.doDecryptFromFiles(files, Path.GetDirectoryName(files[0]), passWord);
             }
         }
@@ -227,6 +225,16 @@ namespace ViewerAllUser.Forms
 
             mStrongPassWord = pwd;
             return mStrongPassWord;
+        }
+
+        /// <summary>
+        /// 進み具合をプログレスバーとラベルに出す renroZaNet を作ります。
+        /// </summary>
+        private renroZaNet newRenroZaNet()
+        {
+            renroZaNet rz = new renroZaNet();
+            rz.evtProgress += new renroZaNet.delProgress(rz_evtProgress);
+            return rz;
         }
 
         private void rz_evtProgress(int totalCount, int currentCount, string fName)
