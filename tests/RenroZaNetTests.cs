@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Microsoft.Win32;
 using renroZa.Net;
 using Xunit;
@@ -40,6 +41,16 @@ namespace ViewerAllUser.Tests
             Assert.Equal(R.er_OK, Unpack(pack, "abcd1234"));
             Assert.Equal(A, File.ReadAllBytes(Assert.Single(Work.Find(Root, "_a.txt"))));
             Assert.Equal(B, File.ReadAllBytes(Assert.Single(Work.Find(Root, "_b.bin"))));
+
+            // ほかのプログラムが開いたままのファイルは、待ち続けずに失敗を返します
+            using (new FileStream(Files[0], FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                R locked = R.er_OK;
+                Thread packing = new Thread(() => locked = Pack("abcd1234")) { IsBackground = true };
+                packing.Start();
+                Assert.True(packing.Join(10000));
+                Assert.NotEqual(R.er_OK, locked);
+            }
         }
 
         [Fact]

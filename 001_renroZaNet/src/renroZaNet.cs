@@ -57,6 +57,7 @@ namespace renroZa.Net
 			obuf = null;
 
 			bool l = false;
+			int retryCount = 0;
 			while( !l ) {
 				try {
 
@@ -71,6 +72,10 @@ namespace renroZa.Net
 				}
 				catch(Exception)
 				{
+					// ロックが解けないか読めないファイルは、約2秒待って諦めます
+					if( ++retryCount >= 10 ) {
+						return r;
+					}
 					Thread.Sleep(200);
 				}
 			}
@@ -301,7 +306,7 @@ for( cnt=0; cnt < inFiles.Length; cnt++ ) {
 				return ret;
 			}
 
-			if( cnt == 0 ) {
+			if( Directory.Exists(outFolder) != true ) {
 				Directory.CreateDirectory(outFolder);
 			}
 
@@ -406,7 +411,7 @@ for( cnt=0; cnt < inFiles.Length; cnt++ ) {
 			aes.IV = iv;
 
 			if( File.Exists(inFiles) != true ) {
-				return eReturnValue.er_OK;
+				return eReturnValue.er_Parameter;
 			}
 
 			readBytesFromFile(inFiles, out ibuf);

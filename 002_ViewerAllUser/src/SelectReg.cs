@@ -40,25 +40,36 @@ public static class SelectReg
     {
         // Every getter opens its key under HKEY_LOCAL_MACHINE as read-only. A missing value gives
         // null from the byte[] getters.
-        return (byte[])getRegSelectTarget().GetValue(SELECT_PORK);
+        using (RegistryKey regSelectTarget = getRegSelectTarget())
+        {
+            return (byte[])regSelectTarget.GetValue(SELECT_PORK);
+        }
     }
 
     public static byte[] getRegSecureList()
     {
-        RegistryKey regSelectTarget = getRegSelectTarget();
-        return (byte[])regSelectTarget.GetValue(SELECT_USB_PERMISSION_KEY);
+        using (RegistryKey regSelectTarget = getRegSelectTarget())
+        {
+            return (byte[])regSelectTarget.GetValue(SELECT_USB_PERMISSION_KEY);
+        }
     }
 
     public static byte[] getRegFormOpen()
     {
-        return (byte[])getRegSelectTarget().GetValue(SELECT_FORMOPEN_KEY);
+        using (RegistryKey regSelectTarget = getRegSelectTarget())
+        {
+            return (byte[])regSelectTarget.GetValue(SELECT_FORMOPEN_KEY);
+        }
     }
 
     public static string getRegWork()
     {
         // If the Work value is missing, ToString throws NullReferenceException. Any other value
         // kind comes back as its string form.
-        return getRegSelectTarget().GetValue(SELECT_WORK_KEY).ToString();
+        using (RegistryKey regSelectTarget = getRegSelectTarget())
+        {
+            return regSelectTarget.GetValue(SELECT_WORK_KEY).ToString();
+        }
     }
 
     /// <summary>
@@ -69,7 +80,10 @@ public static class SelectReg
     {
             // Unboxing throws NullReferenceException when the value is missing, and
             // InvalidCastException when it is not a DWORD.
-            return (int)getRegAutoRunTarget().GetValue(AUTO_RUN_REG_NO_DRIVE_TYPE_KEY);
+            using (RegistryKey regAutoRunTarget = getRegAutoRunTarget())
+            {
+                return (int)regAutoRunTarget.GetValue(AUTO_RUN_REG_NO_DRIVE_TYPE_KEY);
+            }
     }
 
     /// <summary>
@@ -79,7 +93,10 @@ public static class SelectReg
     public static int getRegUSBNotWrite()
     {
             // The same unboxing rule applies here: the value must exist and must be a DWORD.
-            return (int)getRegUSBNotWriteTarget().GetValue(USB_NOT_WHITE_KEY);
+            using (RegistryKey regUSBNotWriteTarget = getRegUSBNotWriteTarget())
+            {
+                return (int)regUSBNotWriteTarget.GetValue(USB_NOT_WHITE_KEY);
+            }
     }
 
     /// <summary>
@@ -89,7 +106,10 @@ public static class SelectReg
     public static byte[] getRegLogFlg()
     {
         // LOG_FLG_PATH names the same key as SELECT_REG_PATH, so this reads Water from that key.
-        return (byte[])getRegLogFlgTarget().GetValue(LOG_FLG_KEY);
+        using (RegistryKey regLogFlgTarget = getRegLogFlgTarget())
+        {
+            return (byte[])regLogFlgTarget.GetValue(LOG_FLG_KEY);
+        }
     }
 
     /// <summary>
