@@ -542,30 +542,30 @@ for( cnt=0; cnt < inFiles.Length; cnt++ ) {
 
 			ims = new MemoryStream(obuf);
 
-			ims.Write(BitConverter.GetBytes(globalSignetureLen), (int)0, (int)4);
-			ims.Write(defEnc.GetBytes(aesHead.globalSigneture), (int)0, (int)globalSignetureLen);
+			ims.Write(BitConverter.GetBytes(globalSignetureLen), 0, 4);
+			ims.Write(defEnc.GetBytes(aesHead.globalSigneture), 0, globalSignetureLen);
 
-			ims.Write(BitConverter.GetBytes(localSignetureLen), (int)0, (int)4);
-			ims.Write(defEnc.GetBytes(aesHead.localSigneture), (int)0, (int)localSignetureLen);
+			ims.Write(BitConverter.GetBytes(localSignetureLen), 0, 4);
+			ims.Write(defEnc.GetBytes(aesHead.localSigneture), 0, localSignetureLen);
 
-			ims.Write(BitConverter.GetBytes(totalCountLen), (int)0, (int)4);
-			ims.Write(defEnc.GetBytes(aesHead.totalCount), (int)0, (int)totalCountLen);
+			ims.Write(BitConverter.GetBytes(totalCountLen), 0, 4);
+			ims.Write(defEnc.GetBytes(aesHead.totalCount), 0, totalCountLen);
 
-			for( int i = 0; i < aesItems.Length; (i)++ ) {
+			for( int i = 0; i < aesItems.Length; i++ ) {
 
 				if( evtProgress != null )	evtProgress((aesItems.Length), (i+1), ("マッピング中..." + (Path.GetFileName(aesItems[i].orgFileName))));
 
-				ims.Write(BitConverter.GetBytes(nowDateHeaderLen[i]), (int)0, (int)4);
-				ims.Write(defEnc.GetBytes(aesItems[i].nowDateHeader), (int)0, (int)(nowDateHeaderLen[i]));
+				ims.Write(BitConverter.GetBytes(nowDateHeaderLen[i]), 0, 4);
+				ims.Write(defEnc.GetBytes(aesItems[i].nowDateHeader), 0, nowDateHeaderLen[i]);
 
-				ims.Write(BitConverter.GetBytes(orgFileNameLen[i]), (int)0, (int)4);
-				ims.Write(defEnc.GetBytes(aesItems[i].orgFileName), (int)0, (int)(orgFileNameLen[i]));
+				ims.Write(BitConverter.GetBytes(orgFileNameLen[i]), 0, 4);
+				ims.Write(defEnc.GetBytes(aesItems[i].orgFileName), 0, orgFileNameLen[i]);
 
-				ims.Write(BitConverter.GetBytes(dataLen[i]), (int)0, (int)4);
-				ims.Write(aesItems[i].data, (int)0, (int)(dataLen[i]));
+				ims.Write(BitConverter.GetBytes(dataLen[i]), 0, 4);
+				ims.Write(aesItems[i].data, 0, dataLen[i]);
 
-				ims.Write(BitConverter.GetBytes(nowDateFooterLen[i]), (int)0, (int)4);
-				ims.Write(defEnc.GetBytes(aesItems[i].nowDateFooter), (int)0, (int)(nowDateFooterLen[i]));
+				ims.Write(BitConverter.GetBytes(nowDateFooterLen[i]), 0, 4);
+				ims.Write(defEnc.GetBytes(aesItems[i].nowDateFooter), 0, nowDateFooterLen[i]);
 			}
 
 			dumpStr("tagAES.toByte(): memory stream write ok");
@@ -612,37 +612,37 @@ for( cnt=0; cnt < inFiles.Length; cnt++ ) {
 
 			readBuf = null;
 			readBuf = new byte[4];
-			ims.Read(readBuf, (int)0, (int)(readBuf.Length));
-			restoreCnt = BitConverter.ToInt32(readBuf, (int)0);
+			ims.Read(readBuf, 0, readBuf.Length);
+			restoreCnt = BitConverter.ToInt32(readBuf, 0);
 			if( restoreCnt == 0 || restoreCnt > (ibuf.Length - ims.Position) ) {
 				throw new IOException();
 			}
 			readBuf = null;
 			readBuf = new byte[restoreCnt];
-			ims.Read(readBuf, (int)0, (int)(readBuf.Length));
+			ims.Read(readBuf, 0, readBuf.Length);
 
 			readBuf = null;
 			readBuf = new byte[4];
-			ims.Read(readBuf, (int)0, (int)(readBuf.Length));
-			restoreCnt = BitConverter.ToInt32(readBuf, (int)0);
+			ims.Read(readBuf, 0, readBuf.Length);
+			restoreCnt = BitConverter.ToInt32(readBuf, 0);
 			if( restoreCnt == 0 || restoreCnt > (ibuf.Length - ims.Position) ) {
 				throw new AuthenticationException();
 			}
 			readBuf = null;
 			readBuf = new byte[restoreCnt];
-			ims.Read(readBuf, (int)0, (int)(readBuf.Length));
+			ims.Read(readBuf, 0, readBuf.Length);
 
 			readBuf = null;
 			readBuf = new byte[4];
-			ims.Read(readBuf, (int)0, (int)(readBuf.Length));
+			ims.Read(readBuf, 0, readBuf.Length);
 			string ss;
-			int sLength = BitConverter.ToInt32(readBuf, (int)0);
+			int sLength = BitConverter.ToInt32(readBuf, 0);
 			if( sLength == 0 || sLength > (ibuf.Length - ims.Position) ) {
 				throw new FormatException();
 			}
 			readBuf = null;
 			readBuf = new byte[sLength];
-			ims.Read(readBuf, (int)0, (int)(readBuf.Length));
+			ims.Read(readBuf, 0, readBuf.Length);
 			ss=defEnc.GetString(readBuf);
 			nres = -1;int.TryParse(ss, out nres);
 			if( nres <= 0 ) {
@@ -709,19 +709,19 @@ for( cnt=0; cnt < inFiles.Length; cnt++ ) {
 			ims = new MemoryStream(ibuf);
 
 			readBuf = null;readBuf = new byte[4];
-			ims.Read(readBuf, (int)0, (int)(readBuf.Length));
+			ims.Read(readBuf, 0, readBuf.Length);
 
 			int checkStringLen = defEnc.GetBytes(globalSigneture).Length;
 			dumpStr("tagAES.toField(): checkStringLen = " + (checkStringLen));
 
-			int bfcntByte = BitConverter.ToInt32(readBuf, (int)0);
+			int bfcntByte = BitConverter.ToInt32(readBuf, 0);
 			if( checkStringLen != bfcntByte ) {
 				throw new IOException();
 			}
 			dumpStr("tagAES.toField(): globalSigneture string length compare OK");
 
 			readBuf = null;readBuf = new byte[bfcntByte];
-			ims.Read(readBuf, (int)0, (int)(readBuf.Length));
+			ims.Read(readBuf, 0, readBuf.Length);
 			string itemStr = defEnc.GetString(readBuf);
 			dumpStr("tagAES.toField(): parameter globalSigneture " + globalSigneture + " get string =" + itemStr);
 			if( itemStr != globalSigneture ) {
@@ -731,19 +731,19 @@ for( cnt=0; cnt < inFiles.Length; cnt++ ) {
 			aesHead.globalSigneture = itemStr;
 
 			readBuf = null;readBuf = new byte[4];
-			ims.Read(readBuf, (int)0, (int)(readBuf.Length));
+			ims.Read(readBuf, 0, readBuf.Length);
 
 			checkStringLen = defEnc.GetBytes(localSigneture).Length;
 			dumpStr("tagAES.toField(): checkStringLen = " + (checkStringLen));
 
-			bfcntByte = BitConverter.ToInt32(readBuf, (int)0);
+			bfcntByte = BitConverter.ToInt32(readBuf, 0);
 			if( checkStringLen != bfcntByte ) {
 				throw new AuthenticationException();
 			}
 			dumpStr("tagAES.toField(): localSigneture string length compare OK");
 
 			readBuf = null;readBuf = new byte[bfcntByte];
-			ims.Read(readBuf, (int)0, (int)(readBuf.Length));
+			ims.Read(readBuf, 0, readBuf.Length);
 			itemStr = defEnc.GetString(readBuf);
 			dumpStr("tagAES.toField(): parameter localSigneture " + localSigneture + " get string =" + itemStr);
 			if( itemStr != localSigneture ) {
@@ -753,12 +753,12 @@ for( cnt=0; cnt < inFiles.Length; cnt++ ) {
 			aesHead.localSigneture = itemStr;
 
 			readBuf = null;readBuf = new byte[4];
-			ims.Read(readBuf, (int)0, (int)(readBuf.Length));
-			int ibuf_totalCountLen = BitConverter.ToInt32(readBuf, (int)0);
+			ims.Read(readBuf, 0, readBuf.Length);
+			int ibuf_totalCountLen = BitConverter.ToInt32(readBuf, 0);
 			dumpStr("tagAES.toField(): ibuf_totalCountLen = " + (ibuf_totalCountLen));
 
 			readBuf = null;readBuf = new byte[ibuf_totalCountLen];
-			ims.Read(readBuf, (int)0, (int)(readBuf.Length));
+			ims.Read(readBuf, 0, readBuf.Length);
 			aesHead.totalCount = defEnc.GetString(readBuf);
 			int nres = -1;
 			int.TryParse(aesHead.totalCount, out nres);
@@ -777,10 +777,10 @@ for( cnt=0; cnt < inFiles.Length; cnt++ ) {
 
 				// 日時ヘッダー(nowDateHeader)を取り出します。
 				readBuf = null;readBuf = new byte[4];
-				ims.Read(readBuf, (int)0, (int)(readBuf.Length));
-				restoreCnt = BitConverter.ToInt32(readBuf, (int)0);
+				ims.Read(readBuf, 0, readBuf.Length);
+				restoreCnt = BitConverter.ToInt32(readBuf, 0);
 				readBuf = null;readBuf = new byte[restoreCnt];
-				ims.Read(readBuf, (int)0, (int)(readBuf.Length));
+				ims.Read(readBuf, 0, readBuf.Length);
 				aesItems[i].nowDateHeader = defEnc.GetString(readBuf);
 				lres = -1;long.TryParse(aesItems[i].nowDateHeader, out lres);
 				if( lres == -1 ) {
@@ -790,28 +790,28 @@ for( cnt=0; cnt < inFiles.Length; cnt++ ) {
 
 				//  元のファイル名(orgFileName)を取り出します。
 				readBuf = null;readBuf = new byte[4];
-				ims.Read(readBuf, (int)0, (int)(readBuf.Length));
-				restoreCnt = BitConverter.ToInt32(readBuf, (int)0);
+				ims.Read(readBuf, 0, readBuf.Length);
+				restoreCnt = BitConverter.ToInt32(readBuf, 0);
 				readBuf = null;readBuf = new byte[restoreCnt];
-				ims.Read(readBuf, (int)0, (int)(readBuf.Length));
+				ims.Read(readBuf, 0, readBuf.Length);
 				aesItems[i].orgFileName = defEnc.GetString(readBuf);
 				dumpStr("tagAES.toField(): aesItems[" + (i) + "].orgFileName = " + (aesItems[i].orgFileName));
 
 				// データのバイト数(ibuf_dataLen)とデータを取り出します。
 				readBuf = null;readBuf = new byte[4];
-				ims.Read(readBuf, (int)0, (int)(readBuf.Length));
-				restoreCnt = BitConverter.ToInt32(readBuf, (int)0);
+				ims.Read(readBuf, 0, readBuf.Length);
+				restoreCnt = BitConverter.ToInt32(readBuf, 0);
 				readBuf = null;
 				aesItems[i].data = new byte[restoreCnt];
-				ims.Read(aesItems[i].data, (int)0, (int)(aesItems[i].data.Length));
+				ims.Read(aesItems[i].data, 0, aesItems[i].data.Length);
 				dumpStr("tagAES.toField(): ibuf_dataLen = " + (restoreCnt));
 
 				// ファイル名のフッターを取り出します。(nowDateFooter)
 				readBuf = null;readBuf = new byte[4];
-				ims.Read(readBuf, (int)0, (int)(readBuf.Length));
-				restoreCnt = BitConverter.ToInt32(readBuf, (int)0);
+				ims.Read(readBuf, 0, readBuf.Length);
+				restoreCnt = BitConverter.ToInt32(readBuf, 0);
 				readBuf = null;readBuf = new byte[restoreCnt];
-				ims.Read(readBuf, (int)0, (int)(readBuf.Length));
+				ims.Read(readBuf, 0, readBuf.Length);
 				aesItems[i].nowDateFooter = defEnc.GetString(readBuf);
 				dumpStr("tagAES.toField(): aesItems[" + (i) + "].nowDateFooter = " + (aesItems[i].nowDateFooter));
 				lres = -1;long.TryParse(aesItems[i].nowDateFooter, out lres);
