@@ -366,7 +366,7 @@ for( cnt=0; cnt < inFiles.Length; cnt++ ) {
 			}
 			catch( Exception e ) {
 				ret = eReturnValue.er_Unknown;
-				aes.dumpStr("renroZaNet.doEncryptFromFiles(): " + e.ToString());
+				aes.dumpStr("renroZaNet.doDecryptFromFiles(): " + e.ToString());
 			}
 			finally {
 				ibuf = null;
@@ -599,7 +599,7 @@ for( cnt=0; cnt < inFiles.Length; cnt++ ) {
 
 		private eReturnValue tryField(ref byte[] ibuf)
 		{
-			dumpStr("tagAES.toField(): start");
+			dumpStr("tagAES.tryField(): start");
 
 			int restoreCnt;
 			int nres;
@@ -635,16 +635,16 @@ for( cnt=0; cnt < inFiles.Length; cnt++ ) {
 			readBuf = null;
 			readBuf = new byte[4];
 			ims.Read(readBuf, 0, readBuf.Length);
-			string ss;
-			int sLength = BitConverter.ToInt32(readBuf, 0);
-			if( sLength == 0 || sLength > (ibuf.Length - ims.Position) ) {
+			string totalCount;
+			int totalCountLen = BitConverter.ToInt32(readBuf, 0);
+			if( totalCountLen == 0 || totalCountLen > (ibuf.Length - ims.Position) ) {
 				throw new FormatException();
 			}
 			readBuf = null;
-			readBuf = new byte[sLength];
+			readBuf = new byte[totalCountLen];
 			ims.Read(readBuf, 0, readBuf.Length);
-			ss=defEnc.GetString(readBuf);
-			nres = -1;int.TryParse(ss, out nres);
+			totalCount=defEnc.GetString(readBuf);
+			nres = -1;int.TryParse(totalCount, out nres);
 			if( nres <= 0 ) {
 				throw new FormatException();
 			}
@@ -676,7 +676,7 @@ for( cnt=0; cnt < inFiles.Length; cnt++ ) {
 				ims = null;
 			}
 
-			dumpStr("tagAES.toField(): end");
+			dumpStr("tagAES.tryField(): end");
 
 			return ret;
 		}
@@ -916,7 +916,7 @@ for( cnt=0; cnt < inFiles.Length; cnt++ ) {
 
 			int writeSize = (1024*1024);
 			int writeCnt = (ibuf.Length / writeSize);
-			int writeSursplus = ibuf.Length - (writeCnt*writeSize);
+			int writeSurplus = ibuf.Length - (writeCnt*writeSize);
 			int writeStartPos = 0;
 			for( int i = 0; i < writeCnt; i++ ) {
 				if( evtProgress != null )	evtProgress((writeCnt), (i+1), "暗号化処理中");
@@ -924,8 +924,8 @@ for( cnt=0; cnt < inFiles.Length; cnt++ ) {
 				cs.Write(ibuf, writeStartPos, writeSize);
 				writeStartPos += writeSize;
 			}
-			if( writeSursplus != 0 ) {
-				cs.Write(ibuf, writeStartPos, writeSursplus);
+			if( writeSurplus != 0 ) {
+				cs.Write(ibuf, writeStartPos, writeSurplus);
 			}
 
 			cs.FlushFinalBlock();
