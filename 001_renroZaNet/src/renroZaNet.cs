@@ -998,7 +998,6 @@ for( cnt=0; cnt < inFiles.Length; cnt++ ) {
 			nf.Dispose();
 			nf = null;
 
-			obuf = new byte[ms.ToArray().Length];
 			obuf = ms.ToArray();
 
 			ret = tryField(ref obuf);
@@ -1072,7 +1071,6 @@ for( cnt=0; cnt < inFiles.Length; cnt++ ) {
 			nf.Dispose();
 			nf = null;
 
-			obuf = new byte[ms.ToArray().Length];
 			obuf = ms.ToArray();
 
 			ret = toField(ref obuf, localSigneture, globalSigneture);
