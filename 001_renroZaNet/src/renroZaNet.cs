@@ -294,73 +294,73 @@ namespace renroZa.Net
 
 			string outFolder = outPath + "\\" + DateTime.Now.ToString("yyyyMMddHHmmssfff");
 
-int cnt;
-for( cnt=0; cnt < inFiles.Length; cnt++ ) {
-			if( File.Exists(inFiles[cnt]) != true ) {
-				continue;
-			}
-			readBytesFromFile(inFiles[cnt], out ibuf);
+			int cnt;
+			for( cnt=0; cnt < inFiles.Length; cnt++ ) {
+				if( File.Exists(inFiles[cnt]) != true ) {
+					continue;
+				}
+				readBytesFromFile(inFiles[cnt], out ibuf);
 
-			ret = aes.decrypt(ref ibuf, localSigneture, gSignNetString);
-			if( ret != eReturnValue.er_OK ) {
-				return ret;
-			}
-
-			if( Directory.Exists(outFolder) != true ) {
-				Directory.CreateDirectory(outFolder);
-			}
-
-			string nowDateTime;
-			int i;
-			bool isFolder;
-			string orgFileDirectoryName;
-			string pathName;
-			for( i = 0; i < aes.aesItems.Length; i++ ) {
-
-				nowDateTime = DateTime.Now.ToString("yyyyMMddHHmmssfff");
-
-				if( evtProgress != null )	evtProgress((aes.aesItems.Length), (i+1), ("書込み中..." + (aes.aesItems[i].orgFileName)));
-
-				isFolder = false;
-				if( aes.aesItems[i].orgFileName[(aes.aesItems[i].orgFileName.Length-1)] == '\\' ) {
-					isFolder = true;
+				ret = aes.decrypt(ref ibuf, localSigneture, gSignNetString);
+				if( ret != eReturnValue.er_OK ) {
+					return ret;
 				}
 
-				orgFileDirectoryName = Path.GetDirectoryName(aes.aesItems[i].orgFileName);
+				if( Directory.Exists(outFolder) != true ) {
+					Directory.CreateDirectory(outFolder);
+				}
 
-				pathName = Path.GetFileName(aes.aesItems[i].orgFileName);
+				string nowDateTime;
+				int i;
+				bool isFolder;
+				string orgFileDirectoryName;
+				string pathName;
+				for( i = 0; i < aes.aesItems.Length; i++ ) {
 
-				if( orgFileDirectoryName != "" ) {
-					pathName = outFolder + "\\" + orgFileDirectoryName + "\\" + pathName;
-					orgFileDirectoryName = outFolder + "\\" + orgFileDirectoryName;
+					nowDateTime = DateTime.Now.ToString("yyyyMMddHHmmssfff");
 
-					if( !isInsideFolder(outFolder, orgFileDirectoryName) || !isInsideFolder(outFolder, pathName) ) {
-						return eReturnValue.er_InvalidPackFile;
+					if( evtProgress != null )	evtProgress((aes.aesItems.Length), (i+1), ("書込み中..." + (aes.aesItems[i].orgFileName)));
+
+					isFolder = false;
+					if( aes.aesItems[i].orgFileName[(aes.aesItems[i].orgFileName.Length-1)] == '\\' ) {
+						isFolder = true;
 					}
 
-					if( Directory.Exists(orgFileDirectoryName) == true && i == 0 ) {
-						return eReturnValue.er_DecryptedFolderIsAlreadyExist;
+					orgFileDirectoryName = Path.GetDirectoryName(aes.aesItems[i].orgFileName);
+
+					pathName = Path.GetFileName(aes.aesItems[i].orgFileName);
+
+					if( orgFileDirectoryName != "" ) {
+						pathName = outFolder + "\\" + orgFileDirectoryName + "\\" + pathName;
+						orgFileDirectoryName = outFolder + "\\" + orgFileDirectoryName;
+
+						if( !isInsideFolder(outFolder, orgFileDirectoryName) || !isInsideFolder(outFolder, pathName) ) {
+							return eReturnValue.er_InvalidPackFile;
+						}
+
+						if( Directory.Exists(orgFileDirectoryName) == true && i == 0 ) {
+							return eReturnValue.er_DecryptedFolderIsAlreadyExist;
+						}
+
+						Directory.CreateDirectory(orgFileDirectoryName);
+					} else {
+						pathName = outFolder + "\\" + nowDateTime + "_" + pathName;
+
+						if( !isInsideFolder(outFolder, pathName) ) {
+							return eReturnValue.er_InvalidPackFile;
+						}
 					}
 
-					Directory.CreateDirectory(orgFileDirectoryName);
-				} else {
-					pathName = outFolder + "\\" + nowDateTime + "_" + pathName;
+					if( File.Exists(pathName) == true ) {
+						return eReturnValue.er_DecryptedFileIsAlreadyExist;
+					}
 
-					if( !isInsideFolder(outFolder, pathName) ) {
-						return eReturnValue.er_InvalidPackFile;
+					if( !isFolder ) {
+						File.WriteAllBytes(pathName, aes.aesItems[i].data);
 					}
 				}
 
-				if( File.Exists(pathName) == true ) {
-					return eReturnValue.er_DecryptedFileIsAlreadyExist;
-				}
-
-				if( !isFolder ) {
-					File.WriteAllBytes(pathName, aes.aesItems[i].data);
-				}
 			}
-
-}
 			ret = eReturnValue.er_OK;
 
 			}
