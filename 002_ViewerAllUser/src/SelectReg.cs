@@ -22,7 +22,7 @@ public static class SelectReg
     /// <summary>
     /// USBの書き込みを禁止するレジストリ(なしが初期値だがインストール後、有りになっているはず)
     /// </summary>
-    private const string USB_NOT_WHITE_KEY = "WriteProtect";
+    private const string USB_NOT_WRITE_KEY = "WriteProtect";
 
     /// <summary>
     /// 操作ログを出力するかどうか
@@ -78,12 +78,12 @@ public static class SelectReg
     /// <returns></returns>
     public static int getRegNoDriveTypeAutoRun()
     {
-            // Unboxing throws NullReferenceException when the value is missing, and
-            // InvalidCastException when it is not a DWORD.
-            using (RegistryKey regAutoRunTarget = getRegAutoRunTarget())
-            {
-                return (int)regAutoRunTarget.GetValue(AUTO_RUN_REG_NO_DRIVE_TYPE_KEY);
-            }
+        // Unboxing throws NullReferenceException when the value is missing, and
+        // InvalidCastException when it is not a DWORD.
+        using (RegistryKey regAutoRunTarget = getRegAutoRunTarget())
+        {
+            return (int)regAutoRunTarget.GetValue(AUTO_RUN_REG_NO_DRIVE_TYPE_KEY);
+        }
     }
 
     /// <summary>
@@ -92,11 +92,11 @@ public static class SelectReg
     /// <returns></returns>
     public static int getRegUSBNotWrite()
     {
-            // The same unboxing rule applies here: the value must exist and must be a DWORD.
-            using (RegistryKey regUSBNotWriteTarget = getRegUSBNotWriteTarget())
-            {
-                return (int)regUSBNotWriteTarget.GetValue(USB_NOT_WHITE_KEY);
-            }
+        // The same unboxing rule applies here: the value must exist and must be a DWORD.
+        using (RegistryKey regUSBNotWriteTarget = getRegUSBNotWriteTarget())
+        {
+            return (int)regUSBNotWriteTarget.GetValue(USB_NOT_WRITE_KEY);
+        }
     }
 
     /// <summary>
