@@ -70,7 +70,7 @@ public static class SelectCommon
     /// <summary>
     /// 半角英字を含むかどうかを返します。
     /// </summary>
-    public static bool g_ChkAplha(string s)
+    public static bool g_ChkAlpha(string s)
     {
         return Regex.IsMatch(s, "[a-zA-Z]");
     }

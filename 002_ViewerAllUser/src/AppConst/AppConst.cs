@@ -47,7 +47,7 @@ namespace AppConst
         /// <summary>
         /// エラーコード
         /// </summary>
-        public const int iErroCode = -1;
+        public const int iErrorCode = -1;
 
         /// <summary>
         /// コントロール有効

@@ -220,7 +220,7 @@ namespace ViewerAllUser.Forms
                             pwd += STRONG_PWD_CHARS[b[0] % STRONG_PWD_CHARS.Length];
                         }
                     }
-                } while (!SelectCommon.g_ChkAplha(pwd) || !SelectCommon.g_ChkNumeric(pwd));
+                } while (!SelectCommon.g_ChkAlpha(pwd) || !SelectCommon.g_ChkNumeric(pwd));
             }
 
             mStrongPassWord = pwd;

@@ -21,11 +21,11 @@ namespace ViewerAllUser.Forms
         private void this_activate()
         {
             int myThreadID;
-            int WinTherdid = GetWindowThreadProcessId(GetForegroundWindow(), IntPtr.Zero);
+            int winThreadID = GetWindowThreadProcessId(GetForegroundWindow(), IntPtr.Zero);
             myThreadID = System.Threading.Thread.CurrentThread.ManagedThreadId;
-            AttachThreadInput(myThreadID, WinTherdid, true);
+            AttachThreadInput(myThreadID, winThreadID, true);
             this.Activate();
-            AttachThreadInput(myThreadID, WinTherdid, false);
+            AttachThreadInput(myThreadID, winThreadID, false);
         }
 
         protected override CreateParams CreateParams
@@ -108,7 +108,7 @@ namespace ViewerAllUser.Forms
             {
                 MessageBox.Show("半角英数字のみ入力してください。", "発見伝Select", MessageBoxButtons.OK, MessageBoxIcon.Warning);              
             }
-            else if (!SelectCommon.g_ChkAplha(strpassWord) || !SelectCommon.g_ChkNumeric(strpassWord))
+            else if (!SelectCommon.g_ChkAlpha(strpassWord) || !SelectCommon.g_ChkNumeric(strpassWord))
             {
                 // The input needs at least one letter and one digit: "abcdefgh" fails here, and
                 // "abcd1234" passes.
