@@ -93,8 +93,7 @@ namespace ViewerAllUser.Forms
             // 128, the accepted length is 8 to 128.
             bool blnRtn = false;
 
-            string strpassWord = string.Empty;
-            strpassWord = this.txtPassWord.Text.ToString();
+            string strpassWord = this.txtPassWord.Text;
 
             if (strpassWord.Trim().Length == 0)
             {                
